@@ -38,9 +38,6 @@ internal static class Library
         string name, string url, int priority = 100, bool enabled = true, string? apiKey = null) =>
         new() { Name = name, Url = url, Priority = priority, Enabled = enabled, ApiKey = apiKey };
 
-    public static string[] Names(RepositoryManager manager) =>
-        manager.GetRepositories().Select(r => r.Name).ToArray();
-
     private static IEnumerable<KeyValuePair<string, string?>> Settings(
         string section, RepositoryConfiguration[] repositories) =>
         repositories.SelectMany((repository, index) => new Dictionary<string, string?>

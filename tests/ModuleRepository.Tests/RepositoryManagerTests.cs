@@ -36,4 +36,7 @@ public class RepositoryManagerTests
         manager.ClearRepositories();
         Assert.Empty(manager.GetRepositories());
     }
+
+    private static string[] Names(RepositoryManager manager) =>
+        manager.GetRepositories().Select(r => r.Name).ToArray();
 }
