@@ -32,12 +32,10 @@ public static class ServiceCollectionExtensions
             
             // As a singleton, the manager loads configuration once and keeps its repository list
             // for the application's lifetime, while RepositoryConfigurationService is scoped.
-            var repositoryManager = new RepositoryManager(
+            return new RepositoryManager(
                 configuration,
                 httpClientFactory,
                 logger);
-
-            return repositoryManager;
         });
 
         return services;

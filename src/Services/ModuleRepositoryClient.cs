@@ -48,9 +48,8 @@ public class ModuleRepositoryClient : IModuleRepositoryClient
         // caller.
         try
         {
-            var response = await _httpClient.GetFromJsonAsync<ModulePackage>(
+            return await _httpClient.GetFromJsonAsync<ModulePackage>(
                 $"{_repositoryUrl}/api/modules/{id}");
-            return response;
         }
         catch (HttpRequestException)
         {
